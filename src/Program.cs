@@ -145,12 +145,19 @@ namespace MHook
                 {
                     // Starting the same executable again is how the running application is brought
                     // forward; access to MainModule can throw, which is caught below.
-                    Process.Start(list[0].MainModule.FileName);
+                    Process.Start(list[0].MainModule.FileName)?.Dispose();
                     Console.WriteLine("唤醒进程成功！");
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("唤醒进程异常: " + ex.Message);
+                }
+                finally
+                {
+                    foreach (Process process in list)
+                    {
+                        process.Dispose();
+                    }
                 }
             }
             else
